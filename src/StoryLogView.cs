@@ -1,0 +1,16 @@
+using EnhancedUI.EnhancedScroller;
+using Febucci.UI;
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// One log row; StoryLog shows either StoryLine or Space, never both.
+/// </summary>
+public class StoryLogView : EnhancedScrollerCellView
+{
+    public TextMeshProUGUI Name;
+    public TextMeshProUGUI Story;
+    public TextAnimator StoryAnimator;
+    public GameObject StoryLine;
+    public GameObject Space;
+}
