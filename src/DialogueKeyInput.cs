@@ -1,6 +1,5 @@
-using Events = BRIREVAN.Events;
+using Events = SDD.Events;
 
-using CharacterTalkEvents = BRIREVAN.Events.CharacterTalkController;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 /// <summary>
 /// Singleton: uses an existing fader in the scene, otherwise instantiates the "GlobalFader"
@@ -80,7 +78,7 @@ public class GlobalFader : MonoBehaviour
         onComplete?.Invoke();
     }
 
-    public void FadeIn(float duration, Color color, Action onComplete)
+    public void FadeIn(float duration, Color color, Action onComplete = null)
     {
         StartCoroutine(IEFadeIn(duration, color, onComplete));
     }

@@ -13,6 +13,7 @@ public class SettingScreen : MonoBehaviour
 
     private void Awake()
     {
+        LangSelector.GetComponentInChildren<LanguageHorizontalSwitcher>(true).OnSetLanguage += id => LocalizationManager.CurrentLanguageCode = id;
         // When localized, focus starts on the language selector. Otherwise the selector is hidden,
         // focus starts on Music, and the language is forced to en-US.
         if (supportedLang.Localized)

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using Core.Scripts.Log;
 using DG.Tweening;
 using EnhancedUI.EnhancedScroller;
-using Febucci.UI;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

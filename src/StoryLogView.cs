@@ -1,5 +1,4 @@
 using EnhancedUI.EnhancedScroller;
-using Febucci.UI;
 using TMPro;
 using UnityEngine;
 

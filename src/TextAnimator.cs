@@ -1,9 +1,8 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
-/// Has no behaviour; adding it to an object changes nothing.
+/// Passes text to the TMP text beside it; StoryLog measures its lines through it.
 /// </summary>
 public class TextAnimator : MonoBehaviour
 {
@@ -17,5 +16,15 @@ public class TextAnimator : MonoBehaviour
     void Update()
     {
         
+    }
+
+    public void SyncText(string text)
+    {
+        GetComponent<TMP_Text>().text = text;
+    }
+
+    public void ForceMeshRefresh()
+    {
+        GetComponent<TMP_Text>().ForceMeshUpdate();
     }
 }

@@ -1,0 +1,8 @@
+namespace CameraEvents
+{
+    using SDD.Events;
+
+    public class TeleportCamera : Event
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace CharacterTalkEvents
+{
+    using SDD.Events;
+
+    public class NotifyLineCompleteEvent : Event
+    {
+    }
+}

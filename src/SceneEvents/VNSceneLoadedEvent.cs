@@ -1,0 +1,8 @@
+namespace SceneEvents
+{
+    using SDD.Events;
+
+    public class VNSceneLoadedEvent : Event
+    {
+    }
+}
