@@ -130,7 +130,7 @@ namespace Core.Scripts.Steam
         /// </summary>
         public static string GetAchievements()
         {
-            List<string> achievements_list = new List<string> { "THE_LAST_TRAIN", "THE_VERY_LAST_TRAIN", "EAVESDROPPER", "GHOST_WHISPERER", "A_MEAL_TO_REMEMBER", "OH_BABY", "WISDOM_COMES_WITH_AGE", "NINE_LIVES_ARENT_ENOUGH", "IM_AFRAID_OF_GHOSTS", "LIFE_IS_WORTH_LIVING" };
+            List<string> achievements_list = new List<string> { "THE_LAST_TRAIN", "THE_VERY_LAST_TRAIN", "EAVESDROPPER", "GHOST_WHISPERER", "A_MEAL_TO_REMEMBER", "OH_BABY", "WISDOM_COMES_WITH_AGE", "NINE_LIVES_ARENT_ENOUGH", "IM_AFRAID_OF_GHOSTS", "LIFE_IS_WORTH_LIVING", "LOVE_KNOWS_NO_BOUNDS" };
             string log = "";
             for (int i = 0; i < achievements_list.Count; i++)
             {
