@@ -56,18 +56,6 @@ public class DialogueTests : GameTest
         Frames();
     }
 
-    static T Panel<T>(string name, GameObject canvas) where T : CharDialogueUI
-    {
-        var go = Obj(name, canvas);
-        var option = Obj("Option", go);
-        Obj("Label", option).AddComponent<TextMeshProUGUI>();
-        option.SetActive(false);
-        var follower = Add<DialoguePanelFollower>(go, ("DialogueCanvas", canvas.GetComponent<RectTransform>()));
-        return Add<T>(go, ("panelFollower", follower), ("SizeFitter", go.AddComponent<ContentSizeFitter>()),
-            ("textContent", Obj("Text", go).AddComponent<TextMeshProUGUI>()), ("background", go.AddComponent<Image>()),
-            ("optionButtonTemplate", option.AddComponent<Button>()));
-    }
-
     static string Text(Component panel) => panel.transform.Find("Text").GetComponent<TextMeshProUGUI>().text;
     static CharDialogueUI Balloon(string who) => GameObject.Find("Canvas/" + who + "_Balloon")?.GetComponent<CharDialogueUI>();
 

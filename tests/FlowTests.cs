@@ -13,7 +13,6 @@ using MoreMountains.CorgiEngine.Teleporter;
 using MoreMountains.Tools;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -42,10 +41,7 @@ public class FlowTests : GameTest
     // The VN scene: everything SaveManager stores, the pause menu, and the Yarn commands of these jobs.
     void VNScene(string scene = "VNScene", LoadSceneMode mode = LoadSceneMode.Additive) => Scene(scene, () =>
     {
-        var mixer = new AudioMixer();
-        mixer.groups.Add(new AudioMixerGroup { name = "Master" });
-        mixer.groups.Add(new AudioMixerGroup { name = "Ambience" });
-        StandIn.RegisterResource("GameAudioMixer", mixer);
+        Mixer("Master", "Ambience");
         Obj("Input").AddComponent<InputManager>();
         runner = Runner(SaveStory);
         foreach (var type in new[] { typeof(YarnSaver), typeof(YarnSoundManager), typeof(YarnInputAllow), typeof(YarnSceneSwitcher) })

@@ -1,7 +1,8 @@
 // The tests' one shared helper: a fresh engine per test, and scene objects wired as a Unity scene wires them.
+// Scenes are wired with the start's helpers (Obj, Add, Set, Panel, Button, Mixer), as the game's scenes are.
+global using static GameScenes;
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -42,41 +43,7 @@ public abstract class GameTest : IDisposable
         Frames();
     }
 
-    protected static GameObject Obj(string name, GameObject parent = null, string tag = null)
-    {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent.transform);
-        if (tag != null) go.tag = tag;
-        return go;
-    }
-
-    protected static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
-    {
-        var component = go.AddComponent<T>();
-        foreach (var (field, value) in fields) Set(component, field, value);
-        return component;
-    }
-
-    // Sets a serialized field, private ones included, as the inspector would.
-    protected static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null) { info.SetValue(target, value); return; }
-        }
-        throw new ArgumentException($"{target.GetType().Name} has no field {field}");
-    }
-
-    protected static T Get<T>(object target, string field)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null) return (T)info.GetValue(target);
-        }
-        throw new ArgumentException($"{target.GetType().Name} has no field {field}");
-    }
+    protected static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
 
     // The VN dialogue: a runner tagged MainDialogueRunner with the shared storage and its DialogueUI.
     protected static DialogueRunner Runner(string story, string name = "DialogueRunner", string tag = "MainDialogueRunner")

@@ -10,7 +10,6 @@ using SDD.Events;
 using Steamworks;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using Xunit;
@@ -66,13 +65,6 @@ public class WorldTests : GameTest
     }
 
     static AudioSource Source(string clip) => Object.FindObjectsOfType<AudioSource>(true).Single(s => s.clip.name == clip);
-
-    static void Mixer(params string[] groups)
-    {
-        var mixer = new AudioMixer();
-        mixer.groups.AddRange(groups.Select(g => new AudioMixerGroup { name = g }));
-        StandIn.RegisterResource("GameAudioMixer", mixer);
-    }
 
     [Fact]
     public void J14_SoundCommands_PlayLoopFadeAndStop()
@@ -461,13 +453,6 @@ public class WorldTests : GameTest
         Set(view, "SenderText", Add<TextMeshProUGUI>(Obj("Sender", view.gameObject)));
         Set(view, "MessageText", Add<TextMeshProUGUI>(Obj("Text", view.gameObject)));
         return view;
-    }
-
-    static Button Button(string name, GameObject parent)
-    {
-        var button = Add<Button>(Obj(name, parent));
-        Add<TextMeshProUGUI>(Obj("Label", button.gameObject));
-        return button;
     }
 
     // The phone as the VN scene has it; the main runner handles receiveChat, a prefab runner each thread.
