@@ -268,10 +268,6 @@ public class CharacterMime : CharacterAbility
         }
     }
 
-    /// <summary>
-    /// This overload never sets CurrentAnimationParameter, so UpdateAnimator keeps showing
-    /// whichever pose was current before.
-    /// </summary>
     [YarnCommand("playAnimationAndTeleport")]
     public void PlayMime(string animationParameterName, string targetTeleportation)
     {
@@ -284,6 +280,7 @@ public class CharacterMime : CharacterAbility
             param.Animating = true;
             this._playing = true;
             this._controller.enabled = false;
+            this.CurrentAnimationParameter = param.AnimationParameterName;
             // Animator is updated before teleporting so the pose is already set when the character
             // arrives.
             this.UpdateAnimator();

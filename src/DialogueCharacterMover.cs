@@ -363,7 +363,7 @@ public class DialogueCharacterMover : MonoBehaviour
                 if (cutsceneDialogueTarget != null)
                 {
                     var cutsceneCam = GameObject.FindGameObjectWithTag("CutsceneCamera")
-                    .GetComponent<Camera>();
+                    ?.GetComponent<Camera>();
                     if (cutsceneCam != null)
                     {
                         relativeDialogueCam = cutsceneCam;

@@ -24,6 +24,8 @@ public class MainDialogueMover : MonoBehaviour
     private void Start()
     {
         dialogueUI.onCreateOptionButton.AddListener(OnCreateOptionButton);
+        // Options chosen in a bubble end here too, so the panel keeps no buttons of that choice.
+        dialogueUI.onOptionsEnd.AddListener(mainDialogueUI.ClearOptionsButton);
     }
 
     void OnCreateOptionButton(string optionText, Option option, Action action)

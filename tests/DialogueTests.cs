@@ -84,6 +84,13 @@ public class DialogueTests : GameTest
         option.onClick.Invoke();
         Seconds(1);
         Assert.Equal("Bye", Text(Balloon("Ann")));
+        // A choice made in the bubble leaves no buttons in the main panel for its next lines.
+        Press("Submit");
+        mover.SetDefaultDialogueContainerVisible(true);
+        runner.StartDialogue("Next");
+        Seconds(1);
+        Assert.Equal("Bye", Text(main));
+        Assert.Empty(main.GetComponentsInChildren<Button>());
     }
 
     List<string> Shown()
@@ -123,10 +130,16 @@ public class DialogueTests : GameTest
         Press("Submit");
         var option = main.GetComponentsInChildren<Button>().Single();
         Assert.Equal("Go on", option.GetComponentInChildren<TextMeshProUGUI>().text);
+        // With no cutscene camera, Bob's Talk point is passed over and his line still shows.
+        GameObject.Destroy(cam.gameObject);
+        Frames();
         option.onClick.Invoke();
         Seconds(1);
         Assert.Equal("Bye", Text(main));
+        Assert.Equal(new Vector3(0, -300, 0), main.transform.localPosition);
         Assert.Empty(main.GetComponentsInChildren<Button>());
+        Press("Submit");
+        Assert.False(runner.IsDialogueRunning);
     }
 
     [Fact]
@@ -548,6 +561,26 @@ public class DialogueTests : GameTest
         EventManager.Instance.Raise(new SceneEvents.VNSceneLoadedEvent());
         Assert.Equal((false, true), (gate.activeSelf, chat.activeSelf));
         Assert.Same(runner.variableStorage, chatRunner.variableStorage);
+    }
+
+    [Fact]
+    public void J19_ChosenLanguage_TranslatedLinesInBubbleAndLog()
+    {
+        StoryLog log = null;
+        I2.Loc.LocalizationManager.CurrentLanguageCode = "ja";
+        Vn("title: Start\n---\nAnn: Good morning #line:morning\nAnn: Tea\n===\n", new[] { "Ann" }, () =>
+        {
+            runner.yarnScripts[0].translations["ja"] = new() { ["morning"] = "Ann: おはよう" };
+            runner.gameObject.AddComponent<MainDialogueLocalizationSetter>();
+            log = StoryLog(ui);
+        });
+        runner.StartDialogue("Start");
+        Seconds(1);
+        Assert.Equal("おはよう", Text(Balloon("Ann")));
+        Assert.Equal("おはよう", log.scroller.GetComponentInChildren<StoryLogView>().Story.text);
+        Press("Submit");
+        Seconds(1);
+        Assert.Equal("Tea", Text(Balloon("Ann")));
     }
 
     [Fact]

@@ -64,31 +64,6 @@ public class FlowTests : GameTest
         Obj("PersistentDialogue").AddComponent<PersistentDialogue>();
     }, mode);
 
-    static StoryLog StoryLog(DialogueUI ui)
-    {
-        var prefab = StandIn.Asset(() =>
-        {
-            var view = Obj("LogView").AddComponent<StoryLogView>();
-            view.StoryLine = Obj("Story", view.gameObject);
-            view.Story = view.StoryLine.AddComponent<TextMeshProUGUI>();
-            view.StoryAnimator = view.StoryLine.AddComponent<TextAnimator>();
-            view.Name = Obj("Name", view.gameObject).AddComponent<TextMeshProUGUI>();
-            view.Space = Obj("Space", view.gameObject);
-            return view.gameObject;
-        });
-        var go = Obj("StoryLog");
-        var sc = go.AddComponent<ScrollRect>();
-        sc.verticalScrollbar = Obj("Bar", go).AddComponent<Scrollbar>();
-        var names = ScriptableObject.CreateInstance<CharacterNamesData>();
-        names.Characters.Add(new CharacterNamesData.StoryCharacter { Speaker = "Ann", CharacterNames = { new CharacterNamesData.CharacterName { Language = "en-US", LogName = "Ann" } } });
-        var log = Add<StoryLog>(go, ("dialogueUI", ui), ("canvas", go.AddComponent<Canvas>()), ("sc", sc), ("canvasGroup", go.AddComponent<CanvasGroup>()),
-            ("container", go.GetComponent<RectTransform>()), ("referenceContainer", Obj("Reference", go)));
-        log.scroller = Obj("Scroller", go).AddComponent<EnhancedScroller>();
-        log.storyLogViewPrefab = prefab.GetComponent<StoryLogView>();
-        log.characterNamesData = names;
-        return log;
-    }
-
     // Runs the Start node up to and past its <<saveGame>>.
     void PlayAndSave()
     {
@@ -247,9 +222,9 @@ public class FlowTests : GameTest
     }
 
     [Fact]
-    public void J8_BackToMainMenu_AndOpenMainMenu_LoadMainMenu()
+    public void J8_BackToMainMenu_AndOpenMainMenu_OpenTheMenuRunning()
     {
-        StandIn.RegisterScene("MainMenu", () => Obj("MainMenuController"));
+        GameScenes.Register("title: Start\n---\n===\n");
         foreach (var viaYarn in new[] { false, true })
         {
             VNScene();
@@ -261,8 +236,13 @@ public class FlowTests : GameTest
             Frames();
             Assert.True(PersistentDialogue.Instance == null);
             Assert.Equal((1, "MainMenu"), (SceneManager.sceneCount, SceneManager.GetSceneAt(0).name));
-            Assert.NotNull(GameObject.Find("MainMenuController"));
+            Assert.False(Paused);
         }
+        Seconds(1);
+        Assert.True(GlobalFader.Instance.GetComponent<Image>().color.a < 0.01f);
+        Press("Submit");
+        Seconds(2.3f);
+        Assert.Equal(GameScenes.Level, SceneManager.GetSceneAt(0).name);
     }
 
     static AudioSource Sound(string clip) => Object.FindObjectsOfType<AudioSource>().Last(s => s.clip.name == clip);
@@ -310,9 +290,7 @@ public class FlowTests : GameTest
             switcher = Obj("Screen").AddComponent<FullScreenSwitcher>();
             var full = Obj("Full", switcher.gameObject).AddComponent<Toggle>();
             var window = Obj("Window", switcher.gameObject).AddComponent<Toggle>();
-            // As the scene's toggle group: one on turns the other off.
-            full.onValueChanged.AddListener(on => window.isOn &= !on);
-            window.onValueChanged.AddListener(on => full.isOn &= !on);
+            full.group = window.group = switcher.gameObject.AddComponent<ToggleGroup>();
             full.onValueChanged.AddListener(switcher.SetFullScreen);
             window.onValueChanged.AddListener(switcher.SetWindowed);
             switcher.Toggles.Add(new FullScreenSwitcher.ToggleModel { State = FullScreenMode.FullScreenWindow, Item = full });
@@ -323,7 +301,7 @@ public class FlowTests : GameTest
         Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
         EventSystem.current.SetSelectedGameObject(switcher.gameObject);
         var (F, W) = (FullScreenMode.FullScreenWindow, FullScreenMode.Windowed);
-        foreach (var (axis, mode) in new[] { (-1f, F), (0, F), (1, W), (0, W), (1, W), (0, W), (-1, F) })
+        foreach (var (axis, mode) in new[] { (-1f, F), (0, F), (1, W), (0, W), (1, W), (0, W), (-1, F), (0, F), (1, W) })
         {
             Axis(axis);
             Assert.Equal(mode, Screen.fullScreenMode);

@@ -3,8 +3,12 @@
 global using static GameScenes;
 using System;
 using System.IO;
+using Core.Scripts.Log;
+using EnhancedUI.EnhancedScroller;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Yarn.Unity;
 
@@ -54,5 +58,31 @@ public abstract class GameTest : IDisposable
         runner.variableStorage = go.AddComponent<VariableStorageHolder>();
         runner.dialogueUI = go.AddComponent<DialogueUI>();
         return runner;
+    }
+
+    // The story log with its cell prefab, naming Ann.
+    protected static StoryLog StoryLog(DialogueUI ui)
+    {
+        var prefab = StandIn.Asset(() =>
+        {
+            var view = Obj("LogView").AddComponent<StoryLogView>();
+            view.StoryLine = Obj("Story", view.gameObject);
+            view.Story = view.StoryLine.AddComponent<TextMeshProUGUI>();
+            view.StoryAnimator = view.StoryLine.AddComponent<TextAnimator>();
+            view.Name = Obj("Name", view.gameObject).AddComponent<TextMeshProUGUI>();
+            view.Space = Obj("Space", view.gameObject);
+            return view.gameObject;
+        });
+        var go = Obj("StoryLog");
+        var sc = go.AddComponent<ScrollRect>();
+        sc.verticalScrollbar = Obj("Bar", go).AddComponent<Scrollbar>();
+        var names = ScriptableObject.CreateInstance<CharacterNamesData>();
+        names.Characters.Add(new CharacterNamesData.StoryCharacter { Speaker = "Ann", CharacterNames = { new CharacterNamesData.CharacterName { Language = "en-US", LogName = "Ann" } } });
+        var log = Add<StoryLog>(go, ("dialogueUI", ui), ("canvas", go.AddComponent<Canvas>()), ("sc", sc), ("canvasGroup", go.AddComponent<CanvasGroup>()),
+            ("container", go.GetComponent<RectTransform>()), ("referenceContainer", Obj("Reference", go)));
+        log.scroller = Obj("Scroller", go).AddComponent<EnhancedScroller>();
+        log.storyLogViewPrefab = prefab.GetComponent<StoryLogView>();
+        log.characterNamesData = names;
+        return log;
     }
 }

@@ -329,6 +329,7 @@ public class WorldTests : GameTest
         Next(runner);
         Assert.Equal(new Vector3(-4, 2, 0), player.transform.position);
         Assert.True(mime.Playing && mime.IsMiming() && !player.GetComponent<CorgiController>().enabled);
+        Assert.True(player.GetComponentInChildren<Animator>().GetBool("Wave"));
         Next(runner);
         Assert.False(mime.Playing || mime.IsMiming() || !player.GetComponent<CorgiController>().enabled);
     }

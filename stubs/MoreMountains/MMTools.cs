@@ -40,6 +40,11 @@ namespace MoreMountains.Tools
 
     public static class LoadingSceneManager
     {
-        public static void LoadScene(string sceneToLoad) => UnityEngine.SceneManagement.SceneManager.LoadScene(sceneToLoad);
+        // Like the plug-in's loading screen, the scene opens with the game running, not paused.
+        public static void LoadScene(string sceneToLoad)
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene(sceneToLoad);
+            MoreMountains.CorgiEngine.GameManager.Instance.UnPause();
+        }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for Unity's UI widgets (UnityEngine.UI, plus Canvas and CanvasGroup): plain state, no drawing or layout.
+// Stand-in for Unity's UI widgets (UnityEngine.UI, plus Canvas and CanvasGroup): plain state and toggle groups, no drawing or layout.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -56,12 +57,28 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] bool m_IsOn;
+        ToggleGroup m_Group;
         public bool isOn
         {
             get => m_IsOn;
-            set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
+            set { if (m_IsOn == value) return; m_IsOn = value; if (value) m_Group?.NotifyToggleOn(this); onValueChanged.Invoke(value); }
         }
         public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set { m_Group?.toggles.Remove(this); m_Group = value; m_Group?.toggles.Add(this); }
+        }
+    }
+
+    // A toggle turned on in the group turns the group's others off, their listeners told.
+    public class ToggleGroup : UIBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+        public void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (var other in toggles.ToArray()) if (other != toggle) other.isOn = false;
+        }
     }
 
     public class Slider : Selectable

@@ -57,7 +57,8 @@ namespace Yarn.Unity
 
         public void AddStringTable(YarnProgram program)
         {
-            foreach (var s in program.GetProgram().Strings) strings[s.Key] = s.Value;
+            program.translations.TryGetValue(textLanguage ?? "", out var table);
+            foreach (var s in program.GetProgram().Strings) strings[s.Key] = table != null && table.TryGetValue(s.Key, out var text) ? text : s.Value;
         }
 
         public string GetLocalisedTextForLine(Line line)
