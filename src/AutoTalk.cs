@@ -45,6 +45,8 @@ public class AutoTalk : MonoBehaviour
     IEnumerator WaitAndMarkComplete()
     {
         yield return wait;
+        // A wait still pending when auto talk stops completes nothing.
+        if (isAutoTalking)
             dialogueUI.MarkLineComplete();
     }
 

@@ -370,9 +370,7 @@ public class CellPhone : MonoBehaviour
                 optionButton.onClick.RemoveAllListeners();
                 optionButton.onClick.AddListener(() =>
                 {
-                    // Takes whichever DialogueRunner Unity finds first, which may not be the main
-                    // runner.
-                    var runner = FindObjectOfType<DialogueRunner>();
+                    var runner = mainDialogueRunner;
                     runner.StartDialogue(holdReply.TargetNode);
                     HideReplies();
                     var myThread = messageThreads.FirstOrDefault(x => x.ThreadId == holdReply.ThreadId);

@@ -154,6 +154,7 @@ public class CharacterMime : CharacterAbility
             this._playing = false;
             this.StopAllMimes();
             this._movement.ChangeState(CharacterStates.MovementStates.Idle);
+            this._character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
             this._controller.enabled = true;
         }
     }

@@ -62,7 +62,7 @@ public class DialoguePanelFollower : MonoBehaviour
 
     protected Vector2 GetScreenPos(Vector3 worldPosition)
     {
-        Vector3 VpPosition = targetCamera.WorldToViewportPoint(worldPosition + WorldOffset);
+        Vector3 VpPosition = targetCamera.WorldToViewportPoint(worldPosition);
 
         //xPos cannot less than half of sizeDelta.x
         //assuming parent of this panel is DialogueCanvas

@@ -212,7 +212,8 @@ public class HintRunner : MonoBehaviour
                 if (hintModel.runningLogic != null && hintModel.runningLogic.Count > 0)
                 {
                     var result = EvaluateYarnLogic(ref hintModel.runningLogic);
-                    if (result == true)
+                    // A hint started earlier in this frame keeps the others waiting for a later one.
+                    if (result == true && dialogueRunner.IsDialogueRunning == false)
                     {
                         dialogueRunner.StartDialogue(hintModel.targetNode);
                         if (hintModel.once)

@@ -16,6 +16,12 @@ public class MMNonInterruptionSetter : MonoBehaviour
         EventManager.Instance.AddListener<CharacterTalkEvents.DialogueEndEvent>(OnDialogueEnded);
     }
 
+    private void OnDestroy()
+    {
+        EventManager.Instance.RemoveListener<CharacterTalkEvents.DialogueStartEvent>(OnDialogueStarted);
+        EventManager.Instance.RemoveListener<CharacterTalkEvents.DialogueEndEvent>(OnDialogueEnded);
+    }
+
     void OnDialogueEnded(CharacterTalkEvents.DialogueEndEvent e)
     {
         this._characterNonInterruption.IsTalking = false;

@@ -48,6 +48,10 @@ public class MainCharaMoveAndWait : MonoBehaviour
             var duration = distance / speed;
             StartCoroutine(MoveAndWait(objectTarget, duration, oncomplete));
         }
+        else
+        {
+            oncomplete?.Invoke();
+        }
     }
 
     IEnumerator MoveAndWait(GameObject targetObject, float duration, Action oncomplete)

@@ -12,6 +12,7 @@ public class Overhear : MonoBehaviour
     public DialogueUI dialogueUi;
     public DialogueCharacterMover dialogueCharacterMover;
     Coroutine waitAndContinueDialogueRoutine;
+    Tween fadeTween;
 
     /// <summary>
     /// Completes the current line after a fixed 1 second; calls are not cancelled, so each call
@@ -60,13 +61,16 @@ public class Overhear : MonoBehaviour
         // Alpha is reset before activation so the fade always starts from invisible.
         canvasGroup.alpha = 0f;
         gameObject.SetActive(true);
-        canvasGroup.DOFade(1f, 0.5f);
+        // A fade-out still running from Hide is stopped, so it cannot deactivate the shown object.
+        fadeTween?.Kill();
+        fadeTween = canvasGroup.DOFade(1f, 0.5f);
     }
 
     public void Hide()
     {
         // The object is deactivated only after the 0.5 second fade ends.
-        canvasGroup.DOFade(0f, 0.5f).OnComplete(() =>
+        fadeTween?.Kill();
+        fadeTween = canvasGroup.DOFade(0f, 0.5f).OnComplete(() =>
         {
             gameObject.SetActive(false);
         });

@@ -525,11 +525,14 @@ public class SaveManager : MonoBehaviour, MMEventListener<MMTeleportState>
 
         // Requires an object tagged "MainDialogueRunner" with a DialogueRunner component.
         var dialogueRunner = GameObject.FindWithTag("MainDialogueRunner").GetComponent<DialogueRunner>();
-        for (int i = 0; i < loadedData.Logs.Count; i++)
+        if (storyLog != null)
         {
-            var currentStory = loadedData.Logs[i];
-            // Entries are appended to the current story log.
-            storyLog.AddLog(currentStory, dialogueRunner);
+            for (int i = 0; i < loadedData.Logs.Count; i++)
+            {
+                var currentStory = loadedData.Logs[i];
+                // Entries are appended to the current story log.
+                storyLog.AddLog(currentStory, dialogueRunner);
+            }
         }
 
         var cinematicHandler = GameObject.FindObjectOfType<CinematicEventHandler>();

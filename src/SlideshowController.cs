@@ -79,8 +79,12 @@ public class SlideshowController : MonoBehaviour
         if (imagesDict.ContainsKey(imageAddress))
         {
             // The previous image must be reset before currentImage is reassigned. Otherwise the
-            // new image would be faded out instead.
-            ResetCurrentImage();
+            // new image would be faded out instead. The image already shown is not reset, or its
+            // fade-out would hide it again.
+            if (currentImage != imagesDict[imageAddress])
+            {
+                ResetCurrentImage();
+            }
 
             currentImage = imagesDict[imageAddress];
             imagesDict[imageAddress].gameObject.SetActive(true);
@@ -100,6 +104,7 @@ public class SlideshowController : MonoBehaviour
                 if (obj.Result == null)
                 {
                     Debug.LogError("Game object was null:" + imageAddress);
+                    onComplete();
                     return;
                 }
 

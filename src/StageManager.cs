@@ -61,11 +61,15 @@ public class StageManager : MonoBehaviour
         }
         else
         {
-            // The callback runs later, so two requests for the same uncached key before it
-            // finishes would both reach stages.Add, and the second Add throws on the duplicate
-            // key.
+            // The callback runs later, so two requests for the same uncached key can both load;
+            // the later one then takes the stage the first has cached.
             Addressables.LoadAssetAsync<GameObject>(addressablePath).Completed += obj =>
             {
+                if (stages.ContainsKey(key))
+                {
+                    LoadStage(key, addressablePath, isActive);
+                    return;
+                }
                 if (obj.Result == null)
                 {
                     Debug.LogError("Game object was null:" + addressablePath);

@@ -36,15 +36,15 @@ public static class UIX
         var layoutGroups = xform.GetComponents<LayoutGroup>();
         foreach (var layoutGroup in layoutGroups)
         {
-            layoutGroup.CalculateLayoutInputVertical();
             layoutGroup.CalculateLayoutInputHorizontal();
+            layoutGroup.CalculateLayoutInputVertical();
         }
 
         var contentSizeFitters = xform.GetComponents<ContentSizeFitter>();
         foreach (var contentSizeFitter in contentSizeFitters)
         {
-            contentSizeFitter.SetLayoutVertical();
             contentSizeFitter.SetLayoutHorizontal();
+            contentSizeFitter.SetLayoutVertical();
         }
     }
 }

@@ -67,6 +67,9 @@ public class YarnObjectActiveLoader : MonoBehaviour
     private void OnDestroy()
     {
         EventManager.Instance.RemoveListener<SceneEvents.VNSceneLoadedEvent>(OnVNSceneLoaded);
+        // The storage outlives this scene, so its handler is dropped with this loader.
+        if (variableStorage != null)
+            variableStorage.OnSetValue -= Storage_OnSetValue;
     }
 
     private void OnVNSceneLoaded(SceneEvents.VNSceneLoadedEvent e)

@@ -82,7 +82,7 @@ public class YarnSoundManager : MonoBehaviour
             SoundManager.CrossIn(fadeInDuration, audioSource);
             
         }
-        if (loop)
+        if (loop && !LoopingAudio.Contains(audioSource))
         {
             LoopingAudio.Add(audioSource);
         }

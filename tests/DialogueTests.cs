@@ -8,6 +8,7 @@ using SDD.Events;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Yarn.Unity;
@@ -561,6 +562,11 @@ public class DialogueTests : GameTest
         EventManager.Instance.Raise(new SceneEvents.VNSceneLoadedEvent());
         Assert.Equal((false, true), (gate.activeSelf, chat.activeSelf));
         Assert.Same(runner.variableStorage, chatRunner.variableStorage);
+        // Once the level is unloaded, its loader no longer switches the gate.
+        SceneManager.UnloadSceneAsync("Level");
+        Frames();
+        runner.variableStorage.SetValue("$gate", false);
+        Assert.False(gate.activeSelf);
     }
 
     [Fact]

@@ -107,6 +107,12 @@ public class FlowTests : GameTest
         Assert.Equal(("rain", "Ambience", true, true), (rain.clip.name, rain.outputAudioMixerGroup.name, rain.isPlaying, rain.loop));
         Assert.Equal("hello", Assert.Single(log.Logs).ID);
         Assert.True(train.GetBool("Moving"));
+        // A manager woken where no story log is still applies the rest.
+        Object.Destroy(log.gameObject);
+        Object.Destroy(SaveManager.Instance.gameObject);
+        train.SetBool("Moving", false);
+        Load();
+        Assert.True(train.GetBool("Moving"));
     }
 
     [Fact]

@@ -133,7 +133,7 @@ public class WorldTests : GameTest
     {
         StandIn.RegisterAddressable("cg1", new Texture2D(1920, 1080));
         StandIn.RegisterAddressable("cg2", new Texture2D(800, 600));
-        var runner = Runner("title: Start\n---\n<<slideshow cg1>>\nA: one\n<<slideshow cg2>>\nA: two\n<<slideshow cg1>>\nA: three\n<<slideshow hide>>\nA: four\n===");
+        var runner = Runner("title: Start\n---\n<<slideshow cg1>>\nA: one\n<<slideshow cg2>>\nA: two\n<<slideshow cg1>>\nA: three\n<<slideshow cg1>>\n<<slideshow none>>\nA: again\n<<slideshow hide>>\nA: four\n===");
         var lines = Shown(runner);
         var panel = Obj("MainPanel");
         var container = Add<CanvasGroup>(panel);
@@ -161,6 +161,10 @@ public class WorldTests : GameTest
         Seconds(0.6f);
         Assert.Equal("A: three", lines.Last());
         Assert.True(cg1.gameObject.activeSelf && !cg2.gameObject.activeSelf && images.childCount == 2);
+        // The shown address again keeps its image; an address that loads nothing lets the dialogue go on.
+        Next(runner);
+        Seconds(0.6f);
+        Assert.True(lines.Last() == "A: again" && cg1.gameObject.activeSelf && cg1.color.a == 1f);
         Next(runner);
         Assert.Equal("A: four", lines.Last());
         Assert.False(slides.IsSlideshowVisible || container.alpha > 0);
@@ -286,7 +290,7 @@ public class WorldTests : GameTest
     [Fact]
     public void J21_PlayerCommands_WalkToMarkerWhileDialogueWaitsThenPoseAndUnmime()
     {
-        var runner = Vn("title: Start\n---\n<<faceTo Player Bob>>\n<<moveAndWait Door 2>>\nPlayer: Arrived\n<<playAnimation Player Wave>>\nBob: Hey\nPlayer: Hi\n===");
+        var runner = Vn("title: Start\n---\n<<moveAndWait Nowhere 2>>\n<<faceTo Player Bob>>\n<<moveAndWait Door 2>>\nPlayer: Arrived\n<<playAnimation Player Wave>>\nBob: Hey\nPlayer: Hi\n===");
         var lines = Shown(runner);
         Add<MainCharaMoveAndWait>(runner.gameObject, ("dialogueRunner", runner));
         var player = Player(Pose("Walk"), Pose("Idle"), Pose("Wave", "WaveTalk"));
@@ -309,7 +313,7 @@ public class WorldTests : GameTest
         Assert.True(animator.GetBool("WaveTalk") && !animator.GetBool("Wave"));
         Next(runner);
         Assert.False(player.GetComponent<CharacterMime>().Playing || animator.GetBool("WaveTalk") || animator.GetBool("Miming"));
-        Assert.Equal(States.MovementStates.Idle, character.MovementState.CurrentState);
+        Assert.Equal((States.MovementStates.Idle, States.CharacterConditions.Normal), (character.MovementState.CurrentState, character.ConditionState.CurrentState));
         Assert.True(player.GetComponent<CorgiController>().enabled);
     }
 
@@ -443,6 +447,10 @@ public class WorldTests : GameTest
         Next(runner);
         Assert.False(hold.IsTalking);
         Assert.Equal(new[] { "start", "end" }, events);
+        // A destroyed player hears no later dialogue.
+        Object.Destroy(hold.gameObject);
+        guard.TriggerButtonAction();
+        Assert.Equal(new[] { "start", "end" }, events);
     }
 
     const string Chats = "title: Mom1\ntags: Mom\n---\n📱 Mom: Where are you?\n📱 Mom: Call me\n📱 reply (On the train)(Answer)\n📱 reply (Busy)(Ignore)\n===\n"
@@ -486,6 +494,8 @@ public class WorldTests : GameTest
     [Fact]
     public void J24_Phone_ReceiveChatOpenThreadAndReply()
     {
+        // Another runner of the scene comes first; a reply still goes to the main one.
+        Obj("Overhear").AddComponent<DialogueRunner>();
         var main = Runner("title: Start\n---\n<<receiveChat Mom1>>\n===\ntitle: Answer\n---\nPlayer: On my way\n===");
         var lines = Shown(main);
         var phone = Phone(main);
@@ -577,6 +587,11 @@ public class WorldTests : GameTest
         Assert.True(gossip.gameObject.activeSelf && !rumour.gameObject.activeSelf);
         Seconds(2f);
         Assert.Equal(new[] { "A: one", "A: two", "A: three" }, lines);
+        // A main dialogue shorter than the fade-out leaves the overhear shown.
+        Run(main, "Talk");
+        Next(main);
+        Seconds(0.6f);
+        Assert.True(gossip.gameObject.activeSelf);
     }
 
     static bool Achieved(string name) => SteamUserStats.GetAchievement(name, out bool done) && done;
@@ -815,5 +830,8 @@ public class WorldTests : GameTest
         speaker.position = Vector3.zero;
         Frames();
         Assert.Equal(new Vector2(960, 560), panel.anchoredPosition);
+        follower.WorldOffset = new Vector3(0, 1, 0);
+        Frames();
+        Assert.Equal(new Vector2(960, 668), panel.anchoredPosition);
     }
 }
