@@ -323,17 +323,14 @@ public class SaveManager : MonoBehaviour, MMEventListener<MMTeleportState>
                     zip.Write(unencoded, 0, unencoded.Length);
                 }
                 encoded = Convert.ToBase64String(memory.ToArray());
-                encodedSavePath = encoded;
 
                 // A custom path takes precedence over savePath in both formats.
                 if (!string.IsNullOrEmpty(customSavePath))
                 {
                     encodedSavePath = customSavePath;
-                    encoded = encoded;
                 } else
                 {
                     encodedSavePath = savePath;
-                    encoded = encoded;
                 }
             }
         }
@@ -356,8 +353,6 @@ public class SaveManager : MonoBehaviour, MMEventListener<MMTeleportState>
 
     private void WriteFile(string path, string content)
     {
-        string fileName = Path.GetFileName(path);
-
         switch (SaveSource)
         {
             case FileSource.Local:
