@@ -267,7 +267,7 @@ public class CellPhone : MonoBehaviour
     private void AddMessageThreadView(MessageThread messageThread)
     {
         var go = UnityEngine.Object.Instantiate(messageSenderPrefab.gameObject, messageSenderPrefab.transform.parent);
-        go.gameObject.SetActive(true);
+        go.SetActive(true);
 
         var messageSender = go.GetComponent<MessageSenderView>();
         // The thread id is used as the sender name shown in the list.

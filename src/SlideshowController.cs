@@ -207,8 +207,7 @@ public class SlideshowController : MonoBehaviour
         if (parameters.Length == 1)
         {
             var imageAddress = parameters[0];
-            string arg1 = imageAddress;
-            if (arg1 == "hide")
+            if (imageAddress == "hide")
             {
                 DestroyAllImages();
                 onComplete();

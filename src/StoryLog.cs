@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Core.Scripts.Log;
 using DG.Tweening;
@@ -153,11 +154,11 @@ public class StoryLog : MonoBehaviour, IEnhancedScrollerDelegate
 					
 						ResizeScroller();
 					
-						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, (EnhancedScroller.LoopJumpDirectionEnum.Closest));
+						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, EnhancedScroller.LoopJumpDirectionEnum.Closest);
 					}
 					else
 					{
-						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, (EnhancedScroller.LoopJumpDirectionEnum.Closest));
+						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, EnhancedScroller.LoopJumpDirectionEnum.Closest);
 					}
 				}
 				else
@@ -168,11 +169,11 @@ public class StoryLog : MonoBehaviour, IEnhancedScrollerDelegate
 					{
 						Logs.Add(line);
 						ResizeScroller();
-						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, (EnhancedScroller.LoopJumpDirectionEnum.Closest));
+						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, EnhancedScroller.LoopJumpDirectionEnum.Closest);
 					}
 					else
 					{
-						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, (EnhancedScroller.LoopJumpDirectionEnum.Closest));
+						scroller.JumpToDataIndex(Logs.Count - 1, 1, 1, true, EnhancedScroller.TweenType.immediate, 0, null, EnhancedScroller.LoopJumpDirectionEnum.Closest);
 					}
 				}
 			}
@@ -292,7 +293,7 @@ public class StoryLog : MonoBehaviour, IEnhancedScrollerDelegate
 					// Per-language log names are cached on the character after the first lookup.
 					if (!character.CharacterNameMemo.TryGetValue(CurrentLanguage, out logName))
 					{
-						var cname = System.Linq.Enumerable.FirstOrDefault<CharacterNamesData.CharacterName>((IEnumerable<CharacterNamesData.CharacterName>) character.CharacterNames, (System.Func<CharacterNamesData.CharacterName, bool>) (x => x.Language == CurrentLanguage));
+						var cname = character.CharacterNames.FirstOrDefault(x => x.Language == CurrentLanguage);
 						if (cname != null)
 						{
 							logName = cname.LogName;

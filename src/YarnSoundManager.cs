@@ -63,8 +63,7 @@ public class YarnSoundManager : MonoBehaviour
             // If no mixer group matches, the source keeps its previous group.
             if (mixerGroups != null && mixerGroups.Length > 0)
             {
-                AudioMixerGroup mixerGroup = mixerGroups[0];
-                audioSource.outputAudioMixerGroup = mixerGroup; 
+                audioSource.outputAudioMixerGroup = mixerGroups[0];
             }
             SoundManager.CrossIn(fadeInDuration, audioSource, null);
         }
@@ -96,10 +95,10 @@ public class YarnSoundManager : MonoBehaviour
         {
             // It leaves LoopingAudio at once, though the source stops only after the fade.
             LoopingAudio.Remove(audioSource);
-            SoundManager.CrossOut(fadeOutDuration, audioSource, new SoundManager.SongCallBack(delegate ()
+            SoundManager.CrossOut(fadeOutDuration, audioSource, delegate
             {
                 SoundManager.StopSFXObject(audioSource);
-            }));
+            });
         }
     }
 

@@ -135,8 +135,7 @@ namespace Core.Scripts.Steam
             for (int i = 0; i < achievements_list.Count; i++)
             {
                 SteamUserStats.GetAchievement(achievements_list[i], out bool achievementStatus);
-                string temp = achievements_list[i] + " = " + achievementStatus + "\n";
-                log += temp;
+                log += achievements_list[i] + " = " + achievementStatus + "\n";
             }
             return log;
         }
