@@ -312,7 +312,7 @@ public class CellPhone : MonoBehaviour
     private void ShowMessageView(ReceivedMessage message)
     {
         var messageThread = messageThreads.FirstOrDefault(x => x.ThreadId == message.ThreadId);
-        var chatThread = GetOrCreateChatThreadRunner(message.ThreadId);
+        var threadRunner = GetOrCreateChatThreadRunner(message.ThreadId);
         if (messageThread != null)
         {
             Yarn.Line line = new Line()
@@ -322,7 +322,7 @@ public class CellPhone : MonoBehaviour
             };
             // Only the line id is set, with no substitutions, so the text comes back as written
             // with no filled-in values.
-            string chatText = ((ILineLocalisationProvider)chatThread).GetLocalisedTextForLine(line);
+            string chatText = ((ILineLocalisationProvider)threadRunner).GetLocalisedTextForLine(line);
             StartCoroutine(IEShowMessage(messageThread, message, chatText));
         }
     }
@@ -334,11 +334,11 @@ public class CellPhone : MonoBehaviour
 
         if (currentThread.Value != null && currentThread.Value.ThreadId == sourceThread.ThreadId)
         {
-            var phoneMessageViewPrefab = Instantiate(phoneMessagePrefab.gameObject, phoneMessagePrefab.transform.parent);
-            var phoneMessageView = phoneMessageViewPrefab.GetComponent<PhoneMessageView>();
+            var phoneMessageViewObject = Instantiate(phoneMessagePrefab.gameObject, phoneMessagePrefab.transform.parent);
+            var phoneMessageView = phoneMessageViewObject.GetComponent<PhoneMessageView>();
             phoneMessageViews.Add(phoneMessageView);
             phoneMessageView.SetData(message.Sender, text);
-            phoneMessageViewPrefab.SetActive(true);
+            phoneMessageViewObject.SetActive(true);
         }
 
         yield return null;
@@ -351,8 +351,8 @@ public class CellPhone : MonoBehaviour
             ID = holdReply.LineId,
             Substitutions = new string[]{}
         };
-        var chatThread = GetOrCreateChatThreadRunner(holdReply.ThreadId);
-        string text = ((ILineLocalisationProvider)chatThread).GetLocalisedTextForLine(line);
+        var threadRunner = GetOrCreateChatThreadRunner(holdReply.ThreadId);
+        string text = ((ILineLocalisationProvider)threadRunner).GetLocalisedTextForLine(line);
         text = ParseChatText(text);
 
         // Uses the first hidden button; if every button is already showing, this reply is not

@@ -77,9 +77,9 @@ public class DialogueCharacterMover : MonoBehaviour
         // bubble counts as free.
         for (int i = 0; i < charDialogueUICount; i++)
         {
-            var g = Instantiate(charDialogueUiPrefab.gameObject, charDialogueUiPrefab.transform.parent).GetComponent<CharDialogueUI>();
-            g.gameObject.SetActive(false);
-            CharDialogueUIs.Add(g);
+            var charDialogueUI = Instantiate(charDialogueUiPrefab.gameObject, charDialogueUiPrefab.transform.parent).GetComponent<CharDialogueUI>();
+            charDialogueUI.gameObject.SetActive(false);
+            CharDialogueUIs.Add(charDialogueUI);
         }
 
         if (mainDialogueUI != null)

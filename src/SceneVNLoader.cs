@@ -44,7 +44,7 @@ public class SceneVNLoader : MonoBehaviour
 
         // Throws if no object tagged MainDialogueRunner with a DialogueRunner exists once VNScene
         // has loaded.
-        var dR = GameObject.FindGameObjectWithTag("MainDialogueRunner").GetComponent<DialogueRunner>();
+        var dialogueRunner = GameObject.FindGameObjectWithTag("MainDialogueRunner").GetComponent<DialogueRunner>();
         
         if (GameStatics.LoadSavedData)
         {
@@ -55,7 +55,7 @@ public class SceneVNLoader : MonoBehaviour
             SaveManager.Instance.LoadData();
             SaveManager.Instance.ApplyLoadedData();
             
-            dR.StartDialogue("Init");
+            dialogueRunner.StartDialogue("Init");
             // Clear the flag so that a later load of this scene starts a new story unless the flag
             // is set again.
             GameStatics.LoadSavedData = false;
@@ -63,12 +63,12 @@ public class SceneVNLoader : MonoBehaviour
         }
         else
         {
-            dR.StartDialogue("Init"); 
+            dialogueRunner.StartDialogue("Init"); 
             // Init gets waitSeconds to itself before Start is run.
             yield return new WaitForSeconds(waitSeconds);
-            dR = GameObject.FindGameObjectWithTag("MainDialogueRunner").GetComponent<DialogueRunner>();
+            dialogueRunner = GameObject.FindGameObjectWithTag("MainDialogueRunner").GetComponent<DialogueRunner>();
 
-            dR.StartDialogue("Start");
+            dialogueRunner.StartDialogue("Start");
         }
 
         yield return null;
