@@ -1,4 +1,4 @@
-// The start (DESIGN.md §7): loads the game's MainMenu and runs its frames; the console is the screen and the keyboard.
+// The start: loads the game's MainMenu and runs its frames; the console is the screen and the keyboard.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for Yarn Spinner's DialogueUI (Yarn.Unity) with the game's extra members: raises the line and option events in the order of DESIGN §4.
+// Stand-in for Yarn Spinner's DialogueUI (Yarn.Unity) with the game's extra members: raises the line and option events in the order the game relies on.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for Yarn Spinner's core types (Yarn, Yarn.OptionSet): values, lines, options, programs parsed from the script subset of DESIGN §4.
+// Stand-in for Yarn Spinner's core types (Yarn, Yarn.OptionSet): values, lines, options, programs parsed from a subset of the Yarn 1 script language.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

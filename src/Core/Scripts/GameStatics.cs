@@ -1,10 +1,5 @@
 namespace Core.Scripts
 {
-#region Usings
-
-
-#endregion
-
 public class GameStatics
 {
     /// <summary>
